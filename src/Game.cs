@@ -205,6 +205,14 @@ public class Game : MonoBehaviour {
     
     Audio.is_music_paused = game_scene == null || settings;
     Audio.tick();
+
+    if(exit_timeout <= 0) {
+      exit_timeout = 10;
+      Utils.exit();
+    }
+    if(exit_enabled) {
+      exit_timeout--;
+    }
   }
   
   private void FixedUpdate() {
@@ -224,14 +232,6 @@ public class Game : MonoBehaviour {
           open_url_timeout--;
         }
       }
-    }
-
-    if(exit_timeout <= 0) {
-      exit_timeout = 10;
-      Utils.exit();
-    }
-    if(exit_enabled) {
-      exit_timeout--;
     }
   }
   
