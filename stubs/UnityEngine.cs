@@ -362,7 +362,8 @@ namespace UnityEngine {
         var r = (float[])value(typeof(float[]), rect);
         go.add(new RectTransform { localPosition = new Vector3(r[0], r[1]), sizeDelta = new Vector2(r[2], r[3]) });
       }
-      go.transform.SetParent(parent);
+      go.transform.parent_transform = parent;
+      parent?.children.Add(go.transform);
       foreach(var p in e.EnumerateObject()) {
         var v = p.Value;
         switch(p.Name) {
