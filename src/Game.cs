@@ -228,9 +228,6 @@ public class Game : MonoBehaviour {
             Application.OpenURL(game_data.ads.get_home_url("google-play-url"));
             open_url_timeout = 90;
         }
-        if(open_url_timeout > 0) {
-          open_url_timeout--;
-        }
       }
     }
   }

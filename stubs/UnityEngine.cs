@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
 
 namespace UnityEngine {
@@ -16,7 +15,6 @@ namespace UnityEngine {
     public static Vector2 operator *(Vector2 a, float f) => new Vector2(a.x * f, a.y * f);
     public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-    public override string ToString() => $"({x:0.00}, {y:0.00})";
   }
 
   public struct Vector3 {
@@ -27,7 +25,6 @@ namespace UnityEngine {
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp(t, 0, 1);
-    public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
   }
 
   public struct Color {
@@ -210,10 +207,9 @@ namespace UnityEngine {
   public enum TextureFormat { RGBA32 }
 
   public class Sprite : Object {
-    public Texture2D texture;
     public Rect rect;
     public Bounds bounds => new Bounds { size = new Vector3(rect.width / 100, rect.height / 100, 0) };
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect };
   }
 
   public class SpriteRenderer : Behaviour {
@@ -291,7 +287,7 @@ namespace UnityEngine {
   }
 
   public enum KeyCode { Space, Escape, F6 }
-  public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+  public enum TouchPhase { Began, Moved, Stationary }
 
   public struct Touch {
     public int fingerId;

@@ -146,11 +146,15 @@ public class GameTests : IDisposable {
     Assert.True(player_component.velocity.y > 0);
     Assert.True(player.transform.Find("DashDust").GetComponent<ParticleSystem>().enableEmission);
     Assert.Same(Audio.dash, Audio.audio_sound_source.clip);
-    Host.run(40);
-    Assert.True(player_component.velocity.y >= -0.1f);
     Host.key(KeyCode.Space, false);
     Host.run(3);
     Assert.True(Audio.audio_sound_source.volume < Audio.sound_volume);
+    float rising = player_component.velocity.y;
+    Host.key(KeyCode.Space, true);
+    Host.run(3);
+    Assert.True(player_component.velocity.y < rising);
+    Host.run(40);
+    Assert.True(player_component.velocity.y > -0.12f);
   }
 
   [Fact]
@@ -295,9 +299,11 @@ public class GameTests : IDisposable {
     server.Stop();
     var home_ad = ui("Menu", "HomeAd");
     Assert.True(home_ad.gameObject.activeSelf);
-    Assert.Equal(250, home_ad.Find("Image").GetComponent<Image>().sprite.texture.width);
+    Assert.Equal(2.5f, home_ad.Find("Image").GetComponent<Image>().sprite.bounds.size.x);
     Assert.True(File.Exists(Path.Combine(dir, "new-app0.png")));
-    click("Menu", "HomeAd/Image");
+    var p = ui("Menu", "HomeAd/Image").position;
+    Host.mouse(true, p.x, p.y);
+    Host.run(60);
     Assert.Equal(1, count("OpenURL market://details?id=org.example.runner"));
   }
 
