@@ -332,7 +332,7 @@ namespace UnityEngine {
   }
 
   public static class Resources {
-    // GameObject from <path>.json, Sprite or Texture2D from .png, AudioClip from .wav, TextAsset from .bytes.
+    // GameObject from <path>.json, Sprite from .png, AudioClip from .wav, TextAsset from .bytes.
     public static T Load<T>(string path) where T : Object {
       string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
       string ext = typeof(T) == typeof(GameObject) ? ".json" : typeof(T) == typeof(AudioClip) ? ".wav"
@@ -344,13 +344,13 @@ namespace UnityEngine {
         : ext == ".wav" ? new AudioClip { name = Path.GetFileName(path) }
         : ext == ".bytes" ? new TextAsset { bytes = bytes }
         : !texture.LoadImage(bytes) ? null
-        : typeof(T) == typeof(Texture2D) ? texture : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
+        : Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
       return asset as T;
     }
 
     public static Object Load(string path) => Load<TextAsset>(path);
 
-    // A prefab: name, active, tag, layer, pos [x, y, z], rect [x, y, width, height], children, and
+    // A prefab: name, active, tag, layer, rect [x, y, width, height], children, and
     // components by type name with the values of their fields.
     static GameObject build(JsonElement e, Transform parent) {
       var go = new GameObject(e.GetProperty("name").GetString(), true);
@@ -367,7 +367,6 @@ namespace UnityEngine {
           case "active": go.active = v.GetBoolean(); break;
           case "tag": go.tag = v.GetString(); break;
           case "layer": go.layer = v.GetInt32(); break;
-          case "pos": go.transform.localPosition = (Vector3)value(typeof(Vector3), v); break;
           case "children": foreach(var c in v.EnumerateArray()) build(c, go.transform); break;
           default:
             var type = typeof(Object).Assembly.GetTypes().First(t => t.Name == p.Name);
@@ -386,11 +385,8 @@ namespace UnityEngine {
       if(type == typeof(string)) return v.GetString();
       if(type == typeof(Sprite)) return Load<Sprite>(v.GetString());
       if(v.ValueKind != JsonValueKind.Array) return v.ValueKind == JsonValueKind.Number ? Convert.ChangeType(v.GetDouble(), type) : v.GetBoolean();
-      float[] f = v.EnumerateArray().Select(x => x.GetSingle()).ToArray().Concat(new[] { 0f, 1f }).ToArray();
-      if(type == typeof(Vector2)) return new Vector2(f[0], f[1]);
-      if(type == typeof(Vector3)) return new Vector3(f[0], f[1], f[2]);
-      if(type == typeof(Color)) return new Color(f[0], f[1], f[2], v.GetArrayLength() > 3 ? f[3] : 1);
-      return f;
+      float[] f = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
+      return type == typeof(Vector2) ? new Vector2(f[0], f[1]) : f;
     }
   }
 }

@@ -213,8 +213,9 @@ public class GameTests : IDisposable {
     Assert.Equal(0, Time.timeScale);
     Assert.True(ui("Menu", "SettingsTitle").gameObject.activeSelf);
     float x = player.transform.position.x;
-    Host.run(10);
+    Host.run(150);
     Assert.Equal(x, player.transform.position.x);
+    Assert.Equal(new Vector3(1, 1, 0), ui("Menu", "ExitButton").localScale);
     click("Menu", "StartButton");
     Assert.Equal(1, Time.timeScale);
     Host.run(1);
