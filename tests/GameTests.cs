@@ -25,6 +25,7 @@ public class GameTests : IDisposable {
     Console.SetOut(output);
     game = new GameObject("Game").AddComponent<Game>();
     new GameObject("StartAppBackPlugin").AddComponent<StartAppBackPlugin>();
+    game.game_data.ads.url = "http://127.0.0.1:9/";
     before_start?.Invoke(game);
     Host.run(2);
   }
