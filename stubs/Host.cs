@@ -11,13 +11,13 @@ namespace UnityEngine {
     internal static List<GameObject> doomed = new List<GameObject>();
     static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
-    public static void reset(int seed = 1) {
+    public static void reset() {
       objects.Clear();
       doomed.Clear();
       LeanTween.tweens.Clear();
       quit = false;
       Time.timeScale = 1;
-      Random.rng = new System.Random(seed);
+      Random.rng = new System.Random(1);
       Input.held.Clear();
       Input.mouse = false;
       Input.touches = new Touch[0];

@@ -135,7 +135,6 @@ namespace UnityEngine {
     public Transform transform => game_object.transform;
     public string tag => game_object.tag;
     public T GetComponent<T>() => game_object.GetComponent<T>();
-    public Component GetComponent(Type type) => game_object.GetComponent(type);
   }
 
   public class Behaviour : Component {
