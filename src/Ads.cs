@@ -186,7 +186,7 @@ public class Ads{
 
 		try{
 			last_ad_showed = DateTime.Now;
-			if (StartAppWrapper.showAd() && UnityEngine.Random.value < 0.7f) {
+			if (UnityEngine.Random.value < 0.7f && StartAppWrapper.showAd()) {
 				StartAppWrapper.loadAd ();
 				Debug.Log("ad[1]");
 			}else if (interstitial.IsLoaded() && UnityEngine.Random.value < 0.3f){

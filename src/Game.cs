@@ -168,7 +168,7 @@ public class Game : MonoBehaviour {
             create_game();
           }
         }
-        if(canvas.Find("ExitButton").GetComponent<UILogic>().is_down()) {
+        if(canvas.Find("ExitButton").GetComponent<UILogic>().is_down() && !exit_enabled) {
           exit();
         }
       }
@@ -223,7 +223,10 @@ public class Game : MonoBehaviour {
       home_ad.SetActive(game_data.ads.home_ad_loaded);
       if(game_data.ads.home_ad_loaded) {
         UnityEngine.Texture2D texture = game_data.ads.texture;
-        home_ad.transform.Find("Image").GetComponent<Image>().sprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
+        Image image = home_ad.transform.Find("Image").GetComponent<Image>();
+        if(image.sprite == null || image.sprite.texture != texture) {
+          image.sprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
+        }
         if(home_ad.transform.Find("Image").GetComponent<UILogic>().is_down() && open_url_timeout <= 0) {
             Application.OpenURL(game_data.ads.get_home_url("google-play-url"));
             open_url_timeout = 90;

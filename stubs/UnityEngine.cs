@@ -207,8 +207,9 @@ namespace UnityEngine {
 
   public class Sprite : Object {
     public Rect rect;
+    public Texture2D texture;
     public Bounds bounds => new Bounds { size = new Vector3(rect.width / 100, rect.height / 100, 0) };
-    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect };
+    public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { rect = rect, texture = texture };
   }
 
   public class SpriteRenderer : Behaviour {

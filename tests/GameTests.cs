@@ -262,7 +262,8 @@ public class GameTests : IDisposable {
 
     start_run();
     click("GameScene", "SettingsButton");
-    click("Menu", "ExitButton");
+    var p = ui("Menu", "ExitButton").position;
+    Host.mouse(true, p.x, p.y);
     Host.run(130);
     Assert.True(Host.quit);
     Assert.Single(game.game_data.highscores);
@@ -303,9 +304,11 @@ public class GameTests : IDisposable {
     Assert.True(home_ad.gameObject.activeSelf);
     Assert.Equal(2.5f, home_ad.Find("Image").GetComponent<Image>().sprite.bounds.size.x);
     Assert.True(File.Exists(Path.Combine(dir, "new-app0.png")));
+    var sprite = home_ad.Find("Image").GetComponent<Image>().sprite;
     var p = ui("Menu", "HomeAd/Image").position;
     Host.mouse(true, p.x, p.y);
     Host.run(60);
+    Assert.Same(sprite, home_ad.Find("Image").GetComponent<Image>().sprite);
     Assert.Equal(1, count("OpenURL market://details?id=org.example.runner"));
   }
 
@@ -315,6 +318,12 @@ public class GameTests : IDisposable {
     Assert.True(game.game_data.ads.show_ad());
     Assert.Equal(1, count("ad["));
     Assert.False(game.game_data.ads.show_ad());
+    for(int i = 2; i <= 10; i++) {
+      game.game_data.ads.last_ad_showed = DateTime.MinValue;
+      StartApp.StartAppWrapper.loadAd();
+      game.game_data.ads.show_ad();
+      Assert.Equal(i, count("interstitial ad"));
+    }
   }
 
   [Fact]
