@@ -27,13 +27,13 @@ public class UILogic : MonoBehaviour
 		touches = tsh;
 
 		if (Input.GetMouseButtonDown (0)) {
-			if(is_hit((Vector2)Input.mousePosition) || mouse_is_down){
+			if(is_hit(Input.mousePosition) || mouse_is_down){
 				acquire_focus = true;
 			}
 		}
 		
 		if (Input.GetMouseButton (0) && acquire_focus) {
-			if (is_hit((Vector2)Input.mousePosition) || mouse_is_down) {
+			if (is_hit(Input.mousePosition) || mouse_is_down) {
 				mouse_is_down = true;
 				last_position = Input.mousePosition;
 				return;

@@ -142,7 +142,7 @@ internal class HSLColor{
 	}
 
 	public float similarity(List<HSLColor> other){
-		return other.Aggregate (0.0f, (acc, color) => Mathf.Max (acc, this.similarity ((HSLColor)color)));
+		return other.Aggregate (0.0f, (acc, color) => Mathf.Max (acc, this.similarity (color)));
 	}
 
 	public Color to_rgb(){
@@ -315,7 +315,7 @@ public class Utils
 	}
 	
 	public static GameObject create(GameObject game_object, Transform parent){
-		var go = GameObject.Instantiate (game_object) as GameObject;
+		var go = GameObject.Instantiate (game_object);
 		go.transform.SetParent (parent);
 		return go;
 	}
