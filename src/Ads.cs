@@ -109,7 +109,7 @@ public class Ads{
 			using(WebClient client = new WebClient()){
 				using(StreamReader reader = new StreamReader(client.OpenRead(url + "new-apps/info"))){
 					for(string line; (line = reader.ReadLine()) != null;){
-						string trimmed_line = line.TrimStart(new char[0]);
+						string trimmed_line = line.TrimStart();
 						if(trimmed_line.Length > 0 && trimmed_line[0] == '#'){ continue; }
 
 						string[] parts = trimmed_line.Split(new char[]{':'}, 2);

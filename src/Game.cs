@@ -97,7 +97,7 @@ public class Game : MonoBehaviour {
   private void set_animation(string name, float delay) {
     var canvas = current_menu.transform.Find("Canvas");
     var rect = canvas.transform.Find(name).GetComponent<RectTransform>();
-    rect.localScale = default(Vector3);
+    rect.localScale = Vector3.zero;
     var scale_tween = LeanTween.scale(rect, new Vector3(1f, 1f), 1.5f).setEase(LeanTweenType.easeOutBack).setDelay(delay);
     scale_tween.useEstimatedTime = Time.timeScale < 0.9f;
   }
@@ -222,10 +222,10 @@ public class Game : MonoBehaviour {
       GameObject home_ad = canvas.transform.Find("HomeAd").gameObject;
       home_ad.SetActive(game_data.ads.home_ad_loaded);
       if(game_data.ads.home_ad_loaded) {
-        UnityEngine.Texture2D texture = game_data.ads.texture;
+        Texture2D texture = game_data.ads.texture;
         Image image = home_ad.transform.Find("Image").GetComponent<Image>();
         if(image.sprite == null || image.sprite.texture != texture) {
-          image.sprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
+          image.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2());
         }
         if(home_ad.transform.Find("Image").GetComponent<UILogic>().is_down() && open_url_timeout <= 0) {
             Application.OpenURL(game_data.ads.get_home_url("google-play-url"));

@@ -105,8 +105,7 @@ public class Player : MonoBehaviour {
     jump_released = jump_released || not_jumping;
     
     bool hit_something = false;
-    RaycastHit2D hit;
-    hit = new RaycastHit2D();
+    RaycastHit2D hit = new RaycastHit2D();
     
     bool bump_up = false;
     float d = collider.size.x / 2f;
